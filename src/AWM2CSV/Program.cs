@@ -49,6 +49,7 @@ namespace Export_DJI_Waypoints
             catch (Exception e)
             {
                 Console.WriteLine("{0} Exception caught when loading the xml file. \nThe program is going to exit.", e);
+                return;
             }
 
             /// Step 2

@@ -82,6 +82,12 @@ namespace Export_DJI_Waypoints.Tests
             Assert.Contains("++The input xml file does not exist", Run("-i", missing));
             Assert.False(File.Exists(Path.Combine(dir, "missing.csv")));
 
+            string bad = Path.Combine(dir, "bad.awm"), kept = Path.Combine(dir, "bad.csv");
+            File.WriteAllText(bad, "<Mission><WayPoint>");
+            File.WriteAllText(kept, "kept");
+            Assert.Contains("Exception caught when loading the xml file", Run("-i", bad));
+            Assert.Equal("kept", File.ReadAllText(kept));
+
             Assert.Contains("AWM2CSV Tool: Could not convert string `maybe'", Run("-i", missing, "-r", "maybe"));
         }
     }

@@ -1,5 +1,6 @@
 using Mono.Options;
 using System;
+using System.Globalization;
 using System.Xml;
 using System.IO;
 using System.Linq;
@@ -72,27 +73,27 @@ namespace Export_DJI_Waypoints
                     switch (str)  //this is a string switch
                     {
                         case "Latitude":
-                            Single_WP.Latitude = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim()); break;
+                            Single_WP.Latitude = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim(), CultureInfo.InvariantCulture); break;
                         case "Longitude":
-                            Single_WP.Longitude = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim()); break;
+                            Single_WP.Longitude = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim(), CultureInfo.InvariantCulture); break;
                         case "Altitude":
-                            Single_WP.Altitude = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim()); break;
+                            Single_WP.Altitude = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim(), CultureInfo.InvariantCulture); break;
                         case "Speed":
-                            Single_WP.Speed = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim()); break;
+                            Single_WP.Speed = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim(), CultureInfo.InvariantCulture); break;
                         case "HoldTime":
-                            Single_WP.HoldTime = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim()); break;
+                            Single_WP.HoldTime = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim(), CultureInfo.InvariantCulture); break;
                         case "Period":
-                            Single_WP.Period = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim()); break;
+                            Single_WP.Period = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim(), CultureInfo.InvariantCulture); break;
                         case "RepeatDistance":
-                            Single_WP.RepeatDistance = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim()); break;
+                            Single_WP.RepeatDistance = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim(), CultureInfo.InvariantCulture); break;
                         case "RepeatTime":
-                            Single_WP.RepeatTime = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim()); break;
+                            Single_WP.RepeatTime = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim(), CultureInfo.InvariantCulture); break;
                         case "StartDelay":
-                            Single_WP.StartDelay = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim()); break;
+                            Single_WP.StartDelay = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim(), CultureInfo.InvariantCulture); break;
                         case "TimeLimit":
-                            Single_WP.TimeLimit = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim()); break;
+                            Single_WP.TimeLimit = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim(), CultureInfo.InvariantCulture); break;
                         case "YawDegree":
-                            Single_WP.YawDegree = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim()); break;
+                            Single_WP.YawDegree = Convert.ToDouble(xmlnode[i].ChildNodes.Item(x).InnerText.Trim(), CultureInfo.InvariantCulture); break;
                         case "TurnMode":
                             Single_WP.TurnMode = xmlnode[i].ChildNodes.Item(x).InnerText.Trim(); break;
                     }

@@ -1,3 +1,5 @@
+using System;
+
 namespace Export_DJI_Waypoints
 {
     /// <summary>
@@ -12,7 +14,7 @@ namespace Export_DJI_Waypoints
         {
             get
             {
-                return string.Join(", ", Latitude, Longitude, Altitude, Speed, TimeLimit, YawDegree, HoldTime, StartDelay, Period, RepeatTime, RepeatDistance, TurnMode);
+                return FormattableString.Invariant($"{Latitude}, {Longitude}, {Altitude}, {Speed}, {TimeLimit}, {YawDegree}, {HoldTime}, {StartDelay}, {Period}, {RepeatTime}, {RepeatDistance}, {TurnMode}");
             }
         }
     }

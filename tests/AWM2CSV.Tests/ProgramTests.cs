@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Xml;
@@ -7,7 +8,8 @@ using Xunit;
 namespace Export_DJI_Waypoints.Tests
 {
     /// <summary>
-    /// Runs the program through its own Main, as a user does, on files in a temporary folder
+    /// Runs the program through its own Main, as a user does, on files in a temporary folder,
+    /// under a culture with a decimal comma that must not change the files
     /// </summary>
     public class ProgramTests : IDisposable
     {
@@ -24,6 +26,8 @@ namespace Export_DJI_Waypoints.Tests
             TextWriter console = Console.Out;
             StringWriter captured = new StringWriter();
             Console.SetOut(captured);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             try
             {
                 Assembly.Load("AWM2CSV").EntryPoint.Invoke(null, new object[] { args });
@@ -31,6 +35,7 @@ namespace Export_DJI_Waypoints.Tests
             finally
             {
                 Console.SetOut(console);
+                CultureInfo.CurrentCulture = culture;
             }
             return captured.ToString();
         }

@@ -218,9 +218,9 @@ namespace Export_DJI_Waypoints
             if (str_Output == "")
             {
                 if (bReverse)
-                    str_Output = str_path.Replace(".csv", ".awm");
+                    str_Output = Path.ChangeExtension(str_path, ".awm");
                 else
-                    str_Output = str_path.Replace(".awm", ".csv");
+                    str_Output = Path.ChangeExtension(str_path, ".csv");
                 Console.WriteLine("++No given output path, a file will write to the same folder: {0}\n", str_Output);
             }
 

@@ -43,7 +43,7 @@ namespace Export_DJI_Waypoints.Tests
         [Fact]
         public void Awm_to_csv_beside_the_input()
         {
-            string awm = Path.Combine(dir, "mission.awm");
+            string awm = Path.Combine(dir, "mission.AWM");
             File.WriteAllText(awm, "<Mission><WayPoint><Latitude>45.5</Latitude><Longitude>-75.25</Longitude><Altitude>30</Altitude><TurnMode>Clockwise</TurnMode></WayPoint>"
                 + "<WayPoint><Latitude>1</Latitude><Longitude>2</Longitude><Altitude>3</Altitude><Speed>4</Speed><TimeLimit>5</TimeLimit><YawDegree>6</YawDegree><HoldTime>7</HoldTime>"
                 + "<StartDelay>8</StartDelay><Period>9</Period><RepeatTime>10</RepeatTime><RepeatDistance>11</RepeatDistance><TurnMode>CounterClockwise</TurnMode></WayPoint></Mission>");
